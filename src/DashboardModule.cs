@@ -1,0 +1,24 @@
+using Prism.Ioc;
+using Prism.Modularity;
+
+namespace Pegasus.Client.Modules.NucleicAcid
+{
+    public class DashboardModule : IModule
+    {
+
+        public void OnInitialized(IContainerProvider containerProvider)
+        {
+
+        }
+
+        /// <summary>
+        /// The measurement view and its view model are paired, so the view can be navigated to by
+        /// name.
+        /// </summary>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            // Register for dependency injection
+            containerRegistry.RegisterForNavigation<NucleicAcidMeasureView, NucleicAcidMeasureViewModel>();
+        }
+    }
+}
