@@ -45,6 +45,8 @@ namespace Pegasus.Client.Modules.NucleicAcid
             {
                 this.ConcreteViewModel.BaselineCorrectionWavelength = 340.0f;
             }
+
+            this.ViewModel.Factor = GlobalSettings.CustomFactor;
         }
 
         /// <summary>

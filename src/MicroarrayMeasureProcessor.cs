@@ -254,8 +254,10 @@ public class MicroarrayMeasureProcessor : NucleicAcidMeasureProcessor<MicroArray
             // turns it off.
             ConcreteViewModel.IsAnalysisCorrectionChecked =
                 rel.Parameters.TryGetValue<bool>("AnalysisCorrection", out var correction) && correction;
-            if (rel.Parameters.TryGetValue<float>("AnalysisCorrectionWavelength", out var wl))
-                ConcreteViewModel.AnalysisCorrectionWavelength = wl;
+            // The dialog returns the wavelength as the text of its box.
+            if (rel.Parameters.TryGetValue<string>("AnalysisCorrectionWavelength", out var wl)
+                && float.TryParse(wl, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var wavelength))
+                ConcreteViewModel.AnalysisCorrectionWavelength = wavelength;
             if (rel.Parameters.TryGetValue<Dye>("SelectedDye1", out var dye1))
                 ConcreteViewModel.SelectedDye1 = dye1;
             if (rel.Parameters.TryGetValue<Dye>("SelectedDye2", out var dye2))

@@ -602,10 +602,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
             }
 
             workflowArgs = TypeSerializer.SerializeToString(argsDictionary);
-            // The args dictionary is serialized a second time here, so WorkflowArgs is stored as a
-            // serialized string holding the serialized dictionary; reading it back must
-            // deserialize it the same way.
-            measDataDict["WorkflowArgs"] = TypeSerializer.SerializeToString(workflowArgs);
+            measDataDict["WorkflowArgs"] = workflowArgs;
             measureTO.Blob = measDataDict.SerializeToBytes();
 
             DataEngineClient.UpdateMeasurementBlobData(measureTO.Id, measDataDict);
@@ -622,9 +619,8 @@ namespace Pegasus.Client.Modules.NucleicAcid
             // Contaminant detection applies only to dsDNA and RNA; each offers detection of the
             // other kind, and only for live measurements, not history.
             HasContaminantDetection = ApplicationType == "dsDNA" || ApplicationType == "RNA";
-            IsBaselineWavelengthValid = ((double)BaselineCorrectionWavelength).IsValidNucleicAcidBaseline();
-            // Validity is set before base navigation and again after it, and Species is cleared on
-            // both sides, so base handling cannot leave stale values.
+            // Validity stays false from construction or ResetWhenExit until after base navigation, so
+            // the processor loads the stored baseline settings; Species is cleared on both sides.
             base.OnNavigatedTo(navigationContext);
             IsSpeciesGridSelectionVisible = false;
             Species = string.Empty;
@@ -656,8 +652,8 @@ namespace Pegasus.Client.Modules.NucleicAcid
 
         protected override void ResetWhenExit()
         {
-            IsBaselineWavelengthValid = false;
             BaselineCorrectionWavelength = 340f;
+            IsBaselineWavelengthValid = false;
             IsSpeciesSelectionVisible = false;
             OligoSetup = new OligoSetup();
         }
