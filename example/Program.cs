@@ -26,9 +26,29 @@ namespace Pegasus.Example
     {
         public static int Main(string[] args)
         {
-            var options = args.Where(a => a.StartsWith("--")).Select(a => Array.IndexOf(args, a)).ToDictionary(i => args[i], i => i + 1 < args.Length ? args[i + 1] : "");
-            var setup = args.Select((a, i) => (a, i)).Where(p => p.a == "--setup").Select(p => args[p.i + 1].Split('=', 2)).ToList();
-            var positional = args.Where((a, i) => !a.StartsWith("--") && (i == 0 || !args[i - 1].StartsWith("--") || args[i - 1] is "--print" or "--review")).ToList();
+            var options = new Dictionary<string, string>();
+            var setup = new List<string[]>();
+            var positional = new List<string>();
+            for (var i = 0; i < args.Length; i++)
+            {
+                if (args[i] is "--print" or "--review")
+                {
+                    options[args[i]] = "";
+                }
+                else if (args[i] == "--setup")
+                {
+                    setup.Add(args[++i].Split('=', 2));
+                }
+                else if (args[i].StartsWith("--"))
+                {
+                    options[args[i]] = args[++i];
+                }
+                else
+                {
+                    positional.Add(args[i]);
+                }
+            }
+
             if (positional.Count < 2)
             {
                 Console.WriteLine("usage: example APPLICATION_TYPE BLANK.csv SAMPLE.csv... [options]");
@@ -71,7 +91,7 @@ namespace Pegasus.Example
                 }
                 else
                 {
-                    Console.WriteLine($"{(file == positional[1] ? "Blank" : "Measure")} refused: {viewModel.HeaderViewModel.MeasureSampleToolTip}");
+                    Console.WriteLine($"{(file == positional[1] ? "Blank" : "Measure")} refused");
                 }
             }
 

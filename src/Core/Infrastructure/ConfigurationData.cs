@@ -55,13 +55,14 @@ namespace Pegasus.Client.Core.Infrastructure
         public static void Load() => Load(typeof(ConfigurationData), "configuration.txt");
 
         /// <summary>
-        /// Writes each settable value property of the type as a Name=Value line.
+        /// Writes each settable value property of the type as a Name=Value line; the main window, a
+        /// WPF type, is never looked at.
         /// </summary>
         internal static void Save(Type settings, string fileName)
         {
             Directory.CreateDirectory(Folder);
             File.WriteAllLines(Path.Combine(Folder, fileName), settings.GetProperties(BindingFlags.Public | BindingFlags.Static)
-                .Where(p => p.CanWrite && p.PropertyType.IsValueType)
+                .Where(p => p.CanWrite && p.Name != nameof(GlobalSettings.MainWindow) && p.PropertyType.IsValueType)
                 .Select(p => $"{p.Name}={Convert.ToString(p.GetValue(null), CultureInfo.InvariantCulture)}"));
         }
 

@@ -22,8 +22,8 @@ namespace Pegasus.Client.Core.CommonUI.Report
     }
 
     /// <summary>
-    /// Writes the report as a text file in its folder, one line per measurement, and logs the
-    /// file's path.
+    /// Writes the report as a text file in its folder, one line per measurement, in the unit kept
+    /// with the newest one, and logs the file's path.
     /// </summary>
     public class TextReportTemplate : IReportTemplate
     {
@@ -49,9 +49,11 @@ namespace Pegasus.Client.Core.CommonUI.Report
                 $"{measurements.First().AppTypeSearchable} report, {DateTime.Now:yyyy-MM-dd HH:mm:ss}",
                 string.Join("\t", new[] { "Sample", "Concentration", "A260/A280", "A260/A230", "Dyes" }.Concat(_wavelengths.Select(w => $"A{w}")))
             };
-            foreach (var measurement in measurements)
+            var rows = measurements.Select(m => m.AppType.Contains("MicroArray") ? m.ToMicroArraySpectralData() : m.ToNucleicAcidSpectralData()).ToList();
+            foreach (var row in rows)
             {
-                var row = measurement.AppType.Contains("MicroArray") ? measurement.ToMicroArraySpectralData() : measurement.ToNucleicAcidSpectralData();
+                // The screen keeps its unit with the newest measurement.
+                row.ConcUnit = rows.Last().ConcUnit;
                 var dyes = new[] { (row.Dye1, row.Dye1Concentration), (row.Dye2, row.Dye2Concentration) }
                     .Where(d => d.Item1 != null)
                     .Select(d => $"{d.Item1.Name} {d.Item2:F2} {d.Item1.Unit}");
@@ -63,7 +65,7 @@ namespace Pegasus.Client.Core.CommonUI.Report
                 lines.Add(string.Join("\t", new[]
                 {
                     row.SampleName,
-                    $"{row.AvgConc:F1} {DomainHelper.GetNucleicAcidUnitById(row.ConcUnit).UnitName}",
+                    $"{row.AvgConc:F3} {DomainHelper.GetNucleicAcidUnitById(row.ConcUnit).UnitName}",
                     row.AvgA260280.ToString("F2"),
                     row.AvgA260230.ToString("F2"),
                     string.Join(", ", dyes)
