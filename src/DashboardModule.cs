@@ -1,3 +1,4 @@
+using Pegasus.Client.Core.CommonUI.Dialogs;
 using Prism.Ioc;
 using Prism.Modularity;
 
@@ -19,6 +20,16 @@ namespace Pegasus.Client.Modules.NucleicAcid
         {
             // Register for dependency injection
             containerRegistry.RegisterForNavigation<NucleicAcidMeasureView, NucleicAcidMeasureViewModel>();
+            containerRegistry.RegisterForNavigation<MicroArrayMeasureView, MicroArrayMeasureViewModel>();
+            containerRegistry.RegisterForNavigation<NucleicAcidAcclaroContaminantAnalysisView, NucleicAcidAcclaroContaminantAnalysisViewModel>();
+
+            // Dialogs are found by the name of their view.
+            containerRegistry.RegisterDialog<MicroArraySetupView, MicroArraySetupViewModel>();
+            containerRegistry.RegisterDialog<OligoDnaCalculatorView, OligoDnaCalculatorViewModel>();
+            containerRegistry.RegisterDialog<OligoRnaCalculatorView, OligoRnaCalculatorViewModel>();
+            containerRegistry.RegisterDialog<CustomFactorSetupView, CustomFactorSetupViewModel>();
+            containerRegistry.RegisterDialog<WibHelpWebView, WibHelpWebViewModel>();
+            containerRegistry.RegisterDialog<WibHelpSelectionView, WibHelpSelectionViewModel>();
         }
     }
 }

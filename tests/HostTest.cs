@@ -8,6 +8,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Pegasus.Client.Core.Infrastructure;
 using Pegasus.Client.Modules.NucleicAcid;
 using Pegasus.Example;
+using Prism.Services.Dialogs;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -64,6 +65,40 @@ namespace Pegasus.Tests
             var command = blank ? viewModel.HeaderViewModel.BlankCommand : viewModel.HeaderViewModel.MeasureCommand;
             Assert.True(command.CanExecute());
             command.Execute();
+        }
+
+        /// <summary>
+        /// Stands where the dialog window would, so the test acts in each dialog as a user.
+        /// </summary>
+        protected void ShowDialogs<TViewModel>(Action<TViewModel> user)
+        {
+            Host.Container.RegisterInstance<IDialogWindow>(new UserWindow(viewModel => user((TViewModel)viewModel)));
+        }
+
+        private class UserWindow : IDialogWindow
+        {
+            private readonly Action<object> _user;
+
+            public UserWindow(Action<object> user)
+            {
+                _user = user;
+            }
+
+            public object Content { get; set; }
+
+            public object DataContext { get; set; }
+
+            public string Title { get; set; }
+
+            public void Close()
+            {
+            }
+
+            public bool? ShowDialog()
+            {
+                _user(DataContext);
+                return true;
+            }
         }
 
         public void Dispose()
