@@ -9,7 +9,6 @@ using Pegasus.Client.Core.Infrastructure;
 using Pegasus.Client.Core.Infrastructure.Services;
 using Pegasus.Client.Core.Messaging;
 using Pegasus.Client.Modules.NucleicAcid;
-using Pegasus.Common.Utilities;
 using Pegasus.StandIns;
 using Prism.Events;
 using Prism.Ioc;
@@ -77,18 +76,13 @@ namespace Pegasus.Example
         }
 
         /// <summary>
-        /// Leaves the screen and opens it again on the measurements as the data engine keeps them, as
-        /// the program's history screen does.
+        /// Leaves the screen and opens it again on its stored measurements, as the program's history
+        /// screen does.
         /// </summary>
         public void Review(NucleicAcidMeasureViewModel viewModel)
         {
             var measurements = viewModel.AppProcessor.MeasurementTOs.ToList();
             viewModel.OnNavigatedFrom(new NavigationContext(null));
-            foreach (var measurement in measurements.Where(m => DataEngine.Blobs.ContainsKey(m.Id)))
-            {
-                measurement.Blob = DataEngine.Blobs[measurement.Id].SerializeToBytes();
-            }
-
             viewModel.OnNavigatedTo(new NavigationContext(new NavigationParameters { { "ApplicationTypeName", viewModel.ApplicationType }, { "MeasurementTOs", measurements } }));
         }
     }
