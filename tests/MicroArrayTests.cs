@@ -33,11 +33,7 @@ namespace Pegasus.Tests
                 Assert.Equal(new[] { "dsDNA", "ssDNA", "RNA", "Oligo DNA", "Oligo RNA", "Custom array" }, setup.MicroArrayTypes.Select(t => t.Name));
                 Assert.Equal(new[] { "Cy3", "Cy5", "Alexa 488" }, setup.Dyes.Select(d => d.Name));
                 Assert.Equal(("ssDNA", 33.0, "pmol/µL", true, "340"), (setup.SelectedMicroArrayType.Name, setup.Factor, setup.DyeUnit1, setup.IsAnalysisCorrectionChecked, setup.AnalysisCorrectionWavelength));
-                setup.SelectedMicroArrayType = setup.MicroArrayTypes[0];
-                setup.SelectedDye2 = setup.Dyes[1];
-                setup.DyeUnit2 = "mM";
-                setup.AnalysisCorrectionWavelength = "750";
-                setup.CloseDialogCommand.Execute("true");
+                Answer(setup);
             });
 
             viewModel.HeaderViewModel.SetupCommand.Execute();
@@ -56,14 +52,7 @@ namespace Pegasus.Tests
         public void ASampleCarriesItsNucleicAcidAndDyeConcentrations()
         {
             var viewModel = Host.Open("Microarray");
-            ShowDialogs<MicroArraySetupViewModel>(setup =>
-            {
-                setup.SelectedMicroArrayType = setup.MicroArrayTypes[0];
-                setup.SelectedDye2 = setup.Dyes[1];
-                setup.DyeUnit2 = "mM";
-                setup.AnalysisCorrectionWavelength = "750";
-                setup.CloseDialogCommand.Execute("true");
-            });
+            ShowDialogs<MicroArraySetupViewModel>(Answer);
             viewModel.HeaderViewModel.SetupCommand.Execute();
             Press(viewModel, Spectrum(0, 0, 0), true);
             Press(viewModel, new DataVector(new double[] { 220, 260, 280, 340, 550, 650, 750, 900 }, new[] { 0.5, 1.1, 0.6, 0.1, 0.4, 0.35, 0.1, 0.1 }), false);
@@ -74,6 +63,18 @@ namespace Pegasus.Tests
             Assert.Equal(0.976 / 0.4755, row.AvgA260280, 9);
             var sent = viewModel.AppProcessor.MeasurementTOs[1].ReadWorkflowArgs();
             Assert.Equal(("dsDNA", "50", "ng/µL", "True", "750"), (sent["SampleType"], sent["Factor"], sent["NucleicAcidUnit"], sent["IsAnalysisCorrectionChecked"], sent["AnalysisCorrectionWavelength"]));
+        }
+
+        /// <summary>
+        /// dsDNA with Cy3 (the first dye) and Cy5 in mM, corrected at 750 nm.
+        /// </summary>
+        private static void Answer(MicroArraySetupViewModel setup)
+        {
+                setup.SelectedMicroArrayType = setup.MicroArrayTypes[0];
+                setup.SelectedDye2 = setup.Dyes[1];
+                setup.DyeUnit2 = "mM";
+                setup.AnalysisCorrectionWavelength = "750";
+                setup.CloseDialogCommand.Execute("true");
         }
 
         [Theory]
