@@ -620,7 +620,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
             // other kind, and only for live measurements, not history.
             HasContaminantDetection = ApplicationType == "dsDNA" || ApplicationType == "RNA";
             // Validity stays false from construction or ResetWhenExit until after base navigation, so
-            // the processor loads the stored baseline settings; Species is cleared on both sides.
+            // the processor loads the stored baseline settings.
             base.OnNavigatedTo(navigationContext);
             IsSpeciesGridSelectionVisible = false;
             Species = string.Empty;
