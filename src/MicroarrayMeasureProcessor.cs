@@ -157,7 +157,7 @@ public class MicroarrayMeasureProcessor : NucleicAcidMeasureProcessor<MicroArray
             SampleType = ConcreteViewModel.SelectedMicroArrayType.Name,
             ExtCoef = ConcreteViewModel.SelectedMicroArrayType.ExtCoeff.ToString(),
             Factor = ConcreteViewModel.Factor,
-            NucleicAcidUnit = ConcreteViewModel.SelectedUnit.UnitName,
+            NucleicAcidUnit = ConcreteViewModel.SelectedUnit.UnitId.ToString(),
             OligoSequence = ConcreteViewModel.Sequence,
             Dye1 = new DataStorage.Schema.DyeInfo
             {

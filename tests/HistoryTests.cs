@@ -45,11 +45,16 @@ namespace Pegasus.Tests
             viewModel.SelectedDye1 = viewModel.SelectedDye2 = new Dye { Name = "Cy3", Coefficient = 150000, WaveLength = 280 };
             Press(viewModel, Spectrum(0, 0, 0), true);
             Press(viewModel, Spectrum(0.6, 1.1, 0.6), false);
+            var live = viewModel.SelectedSpectralData.AvgConc;
+            viewModel.SelectedUnit = DomainHelper.GetNucleicAcidUnitById(NucleicAcidUnitsEnum.UgPerUl);
 
             Host.Review(viewModel);
+            viewModel.HeaderViewModel.PrintCommand.Execute();
 
             Assert.IsType<MicroArrayHistoryProcessor>(viewModel.AppProcessor);
             Assert.Equal(0.5 / 150000 * 1e6, viewModel.SelectedSpectralData.Dye1Concentration, 9);
+            Assert.Equal((NucleicAcidUnitsEnum.UgPerUl, live / 1000), (viewModel.SelectedUnit.UnitId, viewModel.SelectedSpectralData.AvgConc));
+            Assert.Equal($"{live / 1000:F3} µg/µL", File.ReadAllLines(Directory.GetFiles(Path.Combine(Folder, "reports")).Single())[2].Split('\t')[1]);
         }
 
         [Fact]

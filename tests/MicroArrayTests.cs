@@ -62,7 +62,7 @@ namespace Pegasus.Tests
             Assert.Equal(48.8, row.AvgConc, 9);
             Assert.Equal(0.976 / 0.4755, row.AvgA260280, 9);
             var sent = viewModel.AppProcessor.MeasurementTOs[1].ReadWorkflowArgs();
-            Assert.Equal(("dsDNA", "50", "ng/µL", "True", "750"), (sent["SampleType"], sent["Factor"], sent["NucleicAcidUnit"], sent["IsAnalysisCorrectionChecked"], sent["AnalysisCorrectionWavelength"]));
+            Assert.Equal(("dsDNA", "50", "NgPerUl", "True", "750"), (sent["SampleType"], sent["Factor"], sent["NucleicAcidUnit"], sent["IsAnalysisCorrectionChecked"], sent["AnalysisCorrectionWavelength"]));
         }
 
         /// <summary>

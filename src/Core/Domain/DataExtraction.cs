@@ -74,7 +74,7 @@ namespace Pegasus.Client.Core.Domain.DataExtraction
         {
             var blob = measurementTo.Blob?.DeserializeDictionaryFromBytes();
             var unit = args.TryGetValue("NucleicAcidUnit", out var unitText)
-                ? DomainHelper.GetNucleicAcidUnits().FirstOrDefault(u => u.UnitId.ToString() == unitText || u.UnitName == unitText)
+                ? DomainHelper.GetNucleicAcidUnits().FirstOrDefault(u => u.UnitId.ToString() == unitText)
                 : null;
             var spectralData = new NucleicAcidSpectralData
             {
