@@ -527,14 +527,14 @@ namespace Pegasus.Client.Modules.NucleicAcid
                 {
                     // The divisor counts only A, C, G and T, so an RNA sequence can make it 0 at
                     // these lengths.
-                    dSaltAdjustedMeltingPoint = 100.5 + (41 * (nNumG + nNumC) / (nNumA + nNumT + nNumG + nNumC))
-                        - (820 / (nNumA + nNumT + nNumG + nNumC)) + 16.6 * Math.Log10(dCationMolarity);
+                    dSaltAdjustedMeltingPoint = 100.5 + (41.0 * (nNumG + nNumC) / (nNumA + nNumT + nNumG + nNumC))
+                        - (820.0 / (nNumA + nNumT + nNumG + nNumC)) + 16.6 * Math.Log10(dCationMolarity);
                 }
                 else
                 {
                     // Only the 50-base-and-longer formula subtracts 0.62 per percent of formamide.
-                    dSaltAdjustedMeltingPoint = 81.5 + (41 * (nNumG + nNumC) / (nNumA + nNumT + nNumG + nNumC))
-                        - (500 / (nNumA + nNumT + nNumG + nNumC)) + 16.6 * Math.Log10(dCationMolarity)
+                    dSaltAdjustedMeltingPoint = 81.5 + (41.0 * (nNumG + nNumC) / (nNumA + nNumT + nNumG + nNumC))
+                        - (500.0 / (nNumA + nNumT + nNumG + nNumC)) + 16.6 * Math.Log10(dCationMolarity)
                         - 0.62 * dPercentFormamide;
                 }
             }
