@@ -133,8 +133,9 @@ namespace Pegasus.Client.Modules.NucleicAcid
         {
             var appHistoryProcessor = AppProcessor as MicroArrayHistoryProcessor;
 
-            // Reads measurementTos[0] before the null check further down, so a null or empty list
-            // throws here.
+            // The columns follow the type of the first measurement, so without one nothing is
+            // restored.
+            if (measurementTos == null || measurementTos.Count == 0) return;
             DynamicColumnSource = new ObservableCollection<DynamicColumn>(DomainHelper.GetMicroArrayDynamicColumns(measurementTos[0].AppType)
                 .Select(i =>
                 {

@@ -53,11 +53,11 @@ namespace Pegasus.Client.Modules.NucleicAcid
 
         private void TbFactor_OnPreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Accepts the text as it would look after insertion, e.g. ".5", "12.", "3.14" or
-            // empty; a second point such as "1.2.3" is refused.
+            // Accepts the text as it would look after the typed text replaces the selection, e.g.
+            // ".5", "12.", "3.14" or empty; a second point such as "1.2.3" is refused.
             var regex = new Regex("^[.][0-9]+$|^[0-9]*[.]{0,1}[0-9]*$");
 
-            e.Handled = !regex.IsMatch((sender as TextBox).Text.Insert((sender as TextBox).SelectionStart, e.Text));
+            e.Handled = !regex.IsMatch((sender as TextBox).Text.Remove((sender as TextBox).SelectionStart, (sender as TextBox).SelectionLength).Insert((sender as TextBox).SelectionStart, e.Text));
         }
 
         private void UIElement_OnMouseDown(object sender, MouseButtonEventArgs e)

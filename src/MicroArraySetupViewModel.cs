@@ -360,8 +360,8 @@ namespace Pegasus.Client.Modules.NucleicAcid
             // because OnDialogOpened() will set the Sequence field to blank again.
             base.OnDialogOpened(parameters);
 
-            // Types from the data engine are requested on every open. Their arrival may change the
-            // selection again to match the type passed in.
+            // Types from the data engine are requested on every open; only new ones are added.
+            // Their arrival may change the selection again to match the type passed in.
             EventAggregator.GetEvent<Prism.Events.PubSubEvent<IMicroArrayQueryResponseEvent>>().Subscribe(HandleMicroArrayQueryEvent);
             _dataEngineClient.QueryMicroarraies();
 
@@ -385,7 +385,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
                 // A passed-in factor applies only to Other types. Fixed types keep the value set
                 // by SelectedMicroArrayTypeChanged, and oligo types recompute it from the
                 // sequence.
-                if ((SelectedMicroArrayType.Type == MicroArrayTypeEnum.Other) && parameters.TryGetValue("Factor", out float factor))
+                if ((SelectedMicroArrayType?.Type == MicroArrayTypeEnum.Other) && parameters.TryGetValue("Factor", out float factor))
                 {
                     Factor = factor;
                 }
@@ -518,8 +518,9 @@ namespace Pegasus.Client.Modules.NucleicAcid
             Extensions.RunOnUI(() =>
             {
                 // Every type from the data engine is treated as Other, so it starts with factor 33
-                // unless a factor is passed in.
-                MicroArrayTypes.AddRange(microArrayQueryResponse.MicroArraies.Select(m => new MicroArrayType
+                // unless a factor is passed in. A type already listed by an earlier open is not
+                // added again.
+                MicroArrayTypes.AddRange(microArrayQueryResponse.MicroArraies.Where(m => MicroArrayTypes.All(t => t.Name != m.Name)).Select(m => new MicroArrayType
                 {
                     Id = m.MicroArrayId,
                     Name = m.Name,

@@ -250,10 +250,8 @@ public class MicroarrayMeasureProcessor : NucleicAcidMeasureProcessor<MicroArray
             // match and the factor would stay as it was.
             if (rel.Parameters.TryGetValue<double>("Factor", out var factor))
                 ConcreteViewModel.Factor = (float)factor;
-            // Unlike the other values, correction is always overwritten: a missing or false entry
-            // turns it off.
-            ConcreteViewModel.IsAnalysisCorrectionChecked =
-                rel.Parameters.TryGetValue<bool>("AnalysisCorrection", out var correction) && correction;
+            if (rel.Parameters.TryGetValue<bool>("AnalysisCorrection", out var correction))
+                ConcreteViewModel.IsAnalysisCorrectionChecked = correction;
             // The dialog returns the wavelength as the text of its box.
             if (rel.Parameters.TryGetValue<string>("AnalysisCorrectionWavelength", out var wl)
                 && float.TryParse(wl, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var wavelength))

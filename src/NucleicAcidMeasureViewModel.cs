@@ -547,8 +547,8 @@ namespace Pegasus.Client.Modules.NucleicAcid
             if (argsDictionary.ContainsKey("DynamicColumns"))
             {
                 // The stored column list is compared in order, so the same columns in a different
-                // order count as a change and are rewritten.
-                if (!TypeSerializer.DeserializeFromString<string[]>(argsDictionary["DynamicColumns"]).SequenceEqual(dynamicColumns))
+                // order count as a change and are rewritten; a null list compares as empty.
+                if (!(TypeSerializer.DeserializeFromString<string[]>(argsDictionary["DynamicColumns"]) ?? new string[0]).SequenceEqual(dynamicColumns ?? new List<string>()))
                 {
                     argsDictionary["DynamicColumns"] = TypeSerializer.SerializeToString(dynamicColumns);
                     isArgsChanged = true;

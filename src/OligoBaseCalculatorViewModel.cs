@@ -129,11 +129,10 @@ namespace Pegasus.Client.Modules.NucleicAcid
             parameters.TryGetValue("Sequence", out string seq);
             this.Sequence = seq;
 
-            // If the "BaselineCorrection" flag is missing, baseline correction is off. The
-            // wavelength is read only when correction is on; otherwise the constructor default
-            // stays.
+            // If the "BaselineCorrection" flag is missing, baseline correction is off. Without a
+            // wavelength the constructor default stays.
             IsBaselineCorrectionChecked = parameters.TryGetValue("BaselineCorrection", out bool isBaselineCorrectionChecked) && isBaselineCorrectionChecked;
-            if (IsBaselineCorrectionChecked && parameters.TryGetValue("BaselineCorrectionWavelength", out float bslCorrectionWavelength))
+            if (parameters.TryGetValue("BaselineCorrectionWavelength", out float bslCorrectionWavelength))
             {
                 this.BaselineCorrectionWavelength = bslCorrectionWavelength;
             }

@@ -396,9 +396,10 @@ namespace Pegasus.Client.Modules.NucleicAcid
                         // Reverse and complement base sequence
                         char[] cStrArray = strBaseSequence.ToCharArray();
                         // Reversing and then complementing builds the partner strand in 5' to 3'
-                        // order, so its pairs are read in their own direction.
+                        // order, so its pairs are read in their own direction. The grouping spaces
+                        // are dropped, so they cannot shift which bases count as terminal.
                         Array.Reverse(cStrArray);
-                        string strReverseSeq = new string(cStrArray);
+                        string strReverseSeq = new string(cStrArray).Replace(" ", "");
                         int jCounter = 0;
                         foreach (char cBase in strReverseSeq)
                         {
@@ -407,7 +408,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
                                 case 'A':
                                     // Remove followed by Insert at the same index keeps the length
                                     // unchanged, so jCounter stays in step with the foreach
-                                    // position. Spaces are left where they are.
+                                    // position.
                                     strReverseSeq = strReverseSeq.Remove(jCounter, 1);
                                     strReverseSeq = strReverseSeq.Insert(jCounter, "T");
                                     break;
@@ -469,7 +470,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
                         // Reverse and complement base sequence
                         char[] cStrArray = strBaseSequence.ToCharArray();
                         Array.Reverse(cStrArray);
-                        string strReverseSeq = new string(cStrArray);
+                        string strReverseSeq = new string(cStrArray).Replace(" ", "");
                         int jCounter = 0;
                         foreach (char cBase in strReverseSeq)
                         {
@@ -517,24 +518,22 @@ namespace Pegasus.Client.Modules.NucleicAcid
                 // [Na+] corrected melting point
                 if (nTotalNumBases < 14)
                 {
-                    // This branch is for fewer than 14 bases. It uses 2 degrees per A/T and 4 per
+                    // This branch is for fewer than 14 bases. It uses 2 degrees per A/T/U and 4 per
                     // G/C, corrected relative to 50 mM salt. At exactly 0.05 M the log terms
-                    // cancel, so "ACGT" gives 2*2 + 4*2 = 16.
-                    dSaltAdjustedMeltingPoint = ((nNumA + nNumT) * 2) + ((nNumG + nNumC) * 4)
+                    // cancel, so "ACGT" gives 2*2 + 4*2 = 12.
+                    dSaltAdjustedMeltingPoint = ((nNumA + nNumT + nNumU) * 2) + ((nNumG + nNumC) * 4)
                         - 16.6 * Math.Log10(0.05) + 16.6 * Math.Log10(dCationMolarity);
                 }
                 else if (nTotalNumBases < 50)
                 {
-                    // The divisor counts only A, C, G and T, so an RNA sequence can make it 0 at
-                    // these lengths.
-                    dSaltAdjustedMeltingPoint = 100.5 + (41.0 * (nNumG + nNumC) / (nNumA + nNumT + nNumG + nNumC))
-                        - (820.0 / (nNumA + nNumT + nNumG + nNumC)) + 16.6 * Math.Log10(dCationMolarity);
+                    dSaltAdjustedMeltingPoint = 100.5 + (41.0 * (nNumG + nNumC) / nTotalNumBases)
+                        - (820.0 / nTotalNumBases) + 16.6 * Math.Log10(dCationMolarity);
                 }
                 else
                 {
                     // Only the 50-base-and-longer formula subtracts 0.62 per percent of formamide.
-                    dSaltAdjustedMeltingPoint = 81.5 + (41.0 * (nNumG + nNumC) / (nNumA + nNumT + nNumG + nNumC))
-                        - (500.0 / (nNumA + nNumT + nNumG + nNumC)) + 16.6 * Math.Log10(dCationMolarity)
+                    dSaltAdjustedMeltingPoint = 81.5 + (41.0 * (nNumG + nNumC) / nTotalNumBases)
+                        - (500.0 / nTotalNumBases) + 16.6 * Math.Log10(dCationMolarity)
                         - 0.62 * dPercentFormamide;
                 }
             }

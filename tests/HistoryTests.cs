@@ -72,6 +72,17 @@ namespace Pegasus.Tests
         }
 
         [Fact]
+        public void AMicroArrayHistoryWithoutMeasurementsOpensEmpty()
+        {
+            var viewModel = Host.Open("Microarray");
+
+            Host.Review(viewModel);
+
+            Assert.IsType<MicroArrayHistoryProcessor>(viewModel.AppProcessor);
+            Assert.Empty(viewModel.SpectralDataList);
+        }
+
+        [Fact]
         public void PrintingReportsTheSamplesOfALiveAndOfAReviewedRun()
         {
             var viewModel = Measure("RNA");

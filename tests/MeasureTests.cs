@@ -134,6 +134,11 @@ namespace Pegasus.Tests
             Assert.Equal(new[] { "A260", "A280", "A230" }, last.ToNucleicAcidSpectralData().DynamicColumns);
             Assert.Equal(NucleicAcidUnitsEnum.UgPerMl, last.ToNucleicAcidSpectralData().ConcUnit);
             Assert.Equal(args["NucleicAcidUnit"], TypeSerializer.DeserializeFromString<Dictionary<string, string>>((string)Host.DataEngine.Blobs[last.Id]["WorkflowArgs"])["NucleicAcidUnit"]);
+
+            viewModel.DynamicColumnSource = null;
+            viewModel.SelectedUnit = DomainHelper.GetNucleicAcidUnitById(NucleicAcidUnitsEnum.UgPerUl);
+            viewModel.SelectedUnit = DomainHelper.GetNucleicAcidUnitById(NucleicAcidUnitsEnum.NgPerUl);
+            Assert.Equal("NgPerUl", last.ReadWorkflowArgs()["NucleicAcidUnit"]);
         }
 
         [Theory]

@@ -1,9 +1,11 @@
 using System.Linq;
+using System.Reflection;
 using DataVectorInterfaces;
 using Pegasus.Client.Core.Domain;
 using Pegasus.Client.Core.Domain.DataExtraction;
 using Pegasus.Client.Core.Infrastructure;
 using Pegasus.Client.Modules.NucleicAcid;
+using Pegasus.Common.Constants;
 using Prism.Regions;
 using Prism.Services.Dialogs;
 using Xunit;
@@ -41,6 +43,22 @@ namespace Pegasus.Tests
             var microArray = (MicroArrayMeasureViewModel)viewModel;
             Assert.Equal(("dsDNA", 50f, "Cy3", "Cy5", "mM"), (microArray.SelectedMicroArrayType.Name, microArray.Factor, microArray.SelectedDye1.Name, microArray.SelectedDye2.Name, microArray.DyeUnit2));
             Assert.Equal((true, 750f), (microArray.IsAnalysisCorrectionChecked, microArray.AnalysisCorrectionWavelength));
+
+            // A dialog closed without an answer leaves the setup as it was.
+            typeof(MicroarrayMeasureProcessor).GetMethod("SetConfigureValue", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(viewModel.AppProcessor, new object[] { new DialogResult(ButtonResult.None, new DialogParameters()) });
+            Assert.Equal(("dsDNA", true, 750f), (microArray.SelectedMicroArrayType.Name, microArray.IsAnalysisCorrectionChecked, microArray.AnalysisCorrectionWavelength));
+        }
+
+        [Fact]
+        public void ReopeningTheSetupListsEachTypeOnceAndOpensWithATypeNoLongerListed()
+        {
+            var setup = new MicroArraySetupViewModel(Host.DataEngine);
+            setup.OnDialogOpened(new DialogParameters());
+
+            setup.OnDialogOpened(new DialogParameters { { "MicroArrayType", new MicroArrayType { Name = "Removed array", Type = MicroArrayTypeEnum.Other } }, { "Factor", 20f } });
+
+            Assert.Equal(new[] { "dsDNA", "ssDNA", "RNA", "Oligo DNA", "Oligo RNA", "Custom array" }, setup.MicroArrayTypes.Select(t => t.Name));
         }
 
         /// <summary>
