@@ -56,7 +56,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
         private static double dSaltAdjustedMeltingPoint = 0.0;
 
         // Nearest neighbor method
-        private static double dNearestNeightborMeltingPoint = 0.0;
+        private static double dNearestNeighborMeltingPoint = 0.0;
 
         // Number of each type of base in the sequence
         private static int nNumA = 0;
@@ -539,14 +539,14 @@ namespace Pegasus.Client.Modules.NucleicAcid
             }
 
             // Nearest neighbor method
-            double DeltaH = (nNum_AA_TT * -8)
-                + (nNum_AG_CT * -6.6)
+            double DeltaH = (nNum_AA_TT * dDeltaH_AA_TT)
+                + (nNum_AG_CT * dDeltaH_AG_CT)
                 + (nNum_AT_AT * dDeltaH_AT_AT)
                 + (nNum_AC_GT * dDeltaH_AC_GT)
                 + (nNum_GA_TC * dDeltaH_GA_TC)
                 + (nNum_GG_CC * dDeltaH_GG_CC)
                 + (nNum_GC_GC * dDeltaH_GC_GC)
-                + (nNum_TA_TA * -6.6)
+                + (nNum_TA_TA * dDeltaH_TA_TA)
                 + (nNum_TG_CA * dDeltaH_TG_CA)
                 + (nNum_CG_CG * dDeltaH_CG_CG);
             // Both sums are built only from the pair counters filled in the first counting loop.
@@ -568,7 +568,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
                 // This divides enthalpy in cal/mol by entropy plus the -10.8 initiation term and
                 // the gas constant (1.987) times ln(oligo molarity / 4). It then converts kelvin
                 // to Celsius and adds the log10 sodium correction.
-                dNearestNeightborMeltingPoint = ((((DeltaH * 1000) /
+                dNearestNeighborMeltingPoint = ((((DeltaH * 1000) /
                     (-10.8 + DeltaS + (1.987 * Math.Log(dOligoMolarity / 4, Math.E)))) - 273.15
                     + (16.6 * Math.Log10(dCationMolarity))));
             }
@@ -1010,8 +1010,8 @@ namespace Pegasus.Client.Modules.NucleicAcid
 
         public static double NearestNeighborMeltingPoint
         {
-            get { return dNearestNeightborMeltingPoint; }
-            set { dNearestNeightborMeltingPoint = value; }
+            get { return dNearestNeighborMeltingPoint; }
+            set { dNearestNeighborMeltingPoint = value; }
         }
 
         public static int TotalNumBases
