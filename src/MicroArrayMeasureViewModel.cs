@@ -39,8 +39,8 @@ namespace Pegasus.Client.Modules.NucleicAcid
                 // SetProperty already raises on a change; this raises again even when the value
                 // did not change.
                 RaisePropertyChanged();
-                ((DelegateCommandBase)HeaderViewModel.BlankCommand)?.RaiseCanExecuteChanged();
-                ((DelegateCommandBase)HeaderViewModel.MeasureCommand)?.RaiseCanExecuteChanged();
+                HeaderViewModel.BlankCommand?.RaiseCanExecuteChanged();
+                HeaderViewModel.MeasureCommand?.RaiseCanExecuteChanged();
                 // Runs on every set, so the tooltips always match the last validity result.
                 SetToolTips(value);
             }
