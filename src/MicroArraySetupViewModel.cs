@@ -276,7 +276,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
 
         private void SelectedDyeChanged()
         {
-            var x = this.SelectedDye1;
+            _ = this.SelectedDye1;
         }
 
         private void LoadDyes()
@@ -301,7 +301,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
 
             // Default dyes come first, sorted by Sequence, followed by the remaining dyes in the
             // order received.
-            var dyes = response.Dyes.Where(x => x.IsDefault).ToList().OrderBy(x => x.Sequence).ToList();
+            var dyes = response.Dyes.Where(x => x.IsDefault).OrderBy(x => x.Sequence).ToList();
             var others = response.Dyes.Where(x => !x.IsDefault).ToList();
             dyes.AddRange(others);
 
@@ -391,13 +391,13 @@ namespace Pegasus.Client.Modules.NucleicAcid
                 }
             }
 
-            if (parameters.TryGetValue("SelectedDye1", out Dye dye) && dye != null)
+            if (parameters.TryGetValue("SelectedDye1", out Dye dye1) && dye1 != null)
             {
-                SelectedDye1 = dye;
+                SelectedDye1 = dye1;
             }
-            if (parameters.TryGetValue("SelectedDye2", out Dye dyec) && dyec != null)
+            if (parameters.TryGetValue("SelectedDye2", out Dye dye2) && dye2 != null)
             {
-                SelectedDye2 = dyec;
+                SelectedDye2 = dye2;
             }
 
             if (parameters.TryGetValue("DyeUnit1", out string dyeUnit1) && !string.IsNullOrEmpty(dyeUnit1))
@@ -468,7 +468,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
         }
         #endregion
 
-        #region Otigo Oligo Properties
+        #region Oligo Properties
         /// <summary>
         /// Factor is rounded to two decimals, for example 33.456 becomes 33.46. Types other than
         /// OligoDna are sent to OligoCalcCmd as RNA.
