@@ -43,12 +43,12 @@ public class MicroArrayHistoryProcessor : NucleicAcidHistoryProcessor
     /// </summary>
     protected override List<NucleicAcidSpectralData> GetSpectralDataList()
     {
-        var sList = MeasurementTOs.Select(m => m.ToMicroArraySpectralData()).ToList<NucleicAcidSpectralData>();
-        foreach (var s in sList)
+        var spectralDataList = MeasurementTOs.Select(m => m.ToMicroArraySpectralData()).ToList();
+        foreach (var spectralData in spectralDataList)
         {
-            s.ExtractNucleicAcidWibDeconvolution();
+            spectralData.ExtractNucleicAcidWibDeconvolution();
         }
 
-        return sList;
+        return spectralDataList;
     }
 }

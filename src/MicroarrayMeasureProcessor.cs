@@ -87,7 +87,7 @@ public class MicroarrayMeasureProcessor : NucleicAcidMeasureProcessor<MicroArray
             { nameof(ConcreteViewModel.Sequence), ConcreteViewModel.Sequence }
         };
 
-        DialogService.ShowMicroArraySetupDialog(parameters, rel => this.SetConfigureValue(rel));
+        DialogService.ShowMicroArraySetupDialog(parameters, result => this.SetConfigureValue(result));
     }
 
     /// <summary>
@@ -240,31 +240,31 @@ public class MicroarrayMeasureProcessor : NucleicAcidMeasureProcessor<MicroArray
     /// <summary>
     /// Dialog results are applied on the UI thread because they update bound view model properties.
     /// </summary>
-    private void SetConfigureValue(Prism.Services.Dialogs.IDialogResult rel)
+    private void SetConfigureValue(Prism.Services.Dialogs.IDialogResult result)
     {
         Extensions.RunOnUI(() =>
         {
-            if (rel.Parameters.TryGetValue<MicroArrayType>("MicroArrayType", out var type))
+            if (result.Parameters.TryGetValue<MicroArrayType>("MicroArrayType", out var type))
                 ConcreteViewModel.SelectedMicroArrayType = type;
             // Factor is read as a double and narrowed to float; a float in the result would not
             // match and the factor would stay as it was.
-            if (rel.Parameters.TryGetValue<double>("Factor", out var factor))
+            if (result.Parameters.TryGetValue<double>("Factor", out var factor))
                 ConcreteViewModel.Factor = (float)factor;
-            if (rel.Parameters.TryGetValue<bool>("AnalysisCorrection", out var correction))
+            if (result.Parameters.TryGetValue<bool>("AnalysisCorrection", out var correction))
                 ConcreteViewModel.IsAnalysisCorrectionChecked = correction;
             // The dialog returns the wavelength as the text of its box.
-            if (rel.Parameters.TryGetValue<string>("AnalysisCorrectionWavelength", out var wl)
+            if (result.Parameters.TryGetValue<string>("AnalysisCorrectionWavelength", out var wl)
                 && float.TryParse(wl, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var wavelength))
                 ConcreteViewModel.AnalysisCorrectionWavelength = wavelength;
-            if (rel.Parameters.TryGetValue<Dye>("SelectedDye1", out var dye1))
+            if (result.Parameters.TryGetValue<Dye>("SelectedDye1", out var dye1))
                 ConcreteViewModel.SelectedDye1 = dye1;
-            if (rel.Parameters.TryGetValue<Dye>("SelectedDye2", out var dye2))
+            if (result.Parameters.TryGetValue<Dye>("SelectedDye2", out var dye2))
                 ConcreteViewModel.SelectedDye2 = dye2;
-            if (rel.Parameters.TryGetValue<string>("DyeUnit1", out var unit1))
+            if (result.Parameters.TryGetValue<string>("DyeUnit1", out var unit1))
                 ConcreteViewModel.DyeUnit1 = unit1;
-            if (rel.Parameters.TryGetValue<string>("DyeUnit2", out var unit2))
+            if (result.Parameters.TryGetValue<string>("DyeUnit2", out var unit2))
                 ConcreteViewModel.DyeUnit2 = unit2;
-            if (rel.Parameters.TryGetValue<string>("Sequence", out var sequence))
+            if (result.Parameters.TryGetValue<string>("Sequence", out var sequence))
                 ConcreteViewModel.Sequence = sequence;
         });
     }
