@@ -40,7 +40,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
                 // though the key itself is a digit.
                 if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
                 {
-                    e.Handled = true; // Dissable Shft + numbers.
+                    e.Handled = true; // Disable Shift + numbers.
                 }
                 else
                 {

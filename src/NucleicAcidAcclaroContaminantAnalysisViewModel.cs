@@ -143,8 +143,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
                 {
                     // Items that are not ContaminationSpectralData become null entries, which the
                     // plot update treats as no selection.
-                    var dbItem = item as ContaminationSpectralData;
-                    tempSampleSpectralDataList.Add(dbItem);
+                    tempSampleSpectralDataList.Add(item as ContaminationSpectralData);
                 }
 
                 // Replacing the whole collection, rather than adding to it, raises one property
@@ -332,7 +331,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
             return true;
         }
 
-        public void OnNavigatedFrom(NavigationContext navigationCont)
+        public void OnNavigatedFrom(NavigationContext navigationContext)
         {
         }
     }

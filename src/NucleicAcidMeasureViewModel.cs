@@ -322,20 +322,20 @@ namespace Pegasus.Client.Modules.NucleicAcid
 
             ShowContaminationCommand = new DelegateCommand(ShowContaminationView, CanShowContaminationView);
 
-            SetSpeciesCommand = new DelegateCommand<string>(SetDecon);
+            SetSpeciesCommand = new DelegateCommand<string>(SetSpecies);
             SetMammalCommand = new DelegateCommand<string>(SetMammal);
 
             InitWavelengths();
         }
 
-        private void SetDecon(string decon)
+        private void SetSpecies(string species)
         {
-            Species = decon;
+            Species = species;
         }
 
-        private void SetMammal(string decon)
+        private void SetMammal(string species)
         {
-            Species = decon;
+            Species = species;
         }
 
         private void ShowHelpDialog()
@@ -370,11 +370,7 @@ namespace Pegasus.Client.Modules.NucleicAcid
         private void ShowContaminationView()
         {
             var sampleName = SelectedSpectralData.SampleName;
-            RegionManager.RequestNavigate("ContaminationRegion", "NucleicAcidAcclaroContaminantAnalysisView", (nr) =>
-            {
-                var navigationError = nr.Error;
-                var navigationResult = nr.Result;
-            }, new NavigationParameters { { "SampleName", sampleName }, { "SpectralData", SelectedSpectralData }, { "Callback", (Action<bool>)Disable } });
+            RegionManager.RequestNavigate("ContaminationRegion", "NucleicAcidAcclaroContaminantAnalysisView", nr => { }, new NavigationParameters { { "SampleName", sampleName }, { "SpectralData", SelectedSpectralData }, { "Callback", (Action<bool>)Disable } });
         }
 
         private void Disable(bool disabled)
